@@ -1,0 +1,21 @@
+using BepInEx;
+using BepInEx.Configuration;
+using Lc.Common;
+using LethalControls.Aim;
+using LethalControls.Core;
+using LethalControls.Favorites;
+using LethalControls.UI;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace LethalControls;
+
+/// <summary>
+/// Auto chooses a glyph style from the pad in use.
+/// </summary>
+internal enum GlyphChoice { Auto, Xbox, PlayStation, Text }
+
+/// <summary>
+/// Whether a setting applies to all saves or one.
+/// </summary>
+internal enum ScopeChoice { Global, Local }

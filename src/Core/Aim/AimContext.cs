@@ -1,0 +1,6 @@
+namespace LethalControls.Core.Aim;
+
+/// <summary>
+/// Situation that selects which aim tuning applies.
+/// </summary>
+public enum AimContext { OnFoot, Vehicle, Ladder, Spectating }

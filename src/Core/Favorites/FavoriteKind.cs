@@ -1,0 +1,9 @@
+#nullable enable
+using LethalControls.Favorites;
+
+namespace LethalControls.Core.Favorites;
+
+/// <summary>
+/// Kind of action a favourite slot sends.
+/// </summary>
+public enum FavoriteKind { Command, Transmit }

@@ -27,7 +27,7 @@ namespace LethalControls
             var labels = new List<string>();
             try
             {
-                InputAction action = Plugin.Actions?.OpenLayout;
+                InputAction action = LethalControls.Plugin.Actions?.OpenLayout;
                 if (action != null)
                 {
                     foreach (InputBinding binding in action.bindings)

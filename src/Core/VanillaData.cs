@@ -100,3 +100,26 @@ namespace LethalControls.Core
         }
     }
 }
+
+namespace LethalControls.Core
+{
+    /// <summary>One recorded binding of a vanilla action: a plain path, a composite header (Composite holds its
+    /// type, e.g. "2DVector") or a named part of the composite above it.</summary>
+    public sealed class VanillaBinding
+    {
+        public VanillaBinding(int id, string part, string path, string composite)
+        {
+            Id = id;
+            Part = part;
+            Path = path;
+            Composite = composite;
+        }
+
+        /// <summary>Index in the action's binding list, composite headers included.</summary>
+        public int Id { get; }
+        public string Part { get; }
+        public string Path { get; }
+        public string Composite { get; }
+        public bool IsComposite => Composite.Length > 0;
+    }
+}

@@ -81,6 +81,9 @@ namespace Host
 
         private static string Caption(GameObject go) => Plain(go.GetComponentInChildren<TMP_Text>()?.text ?? "").Trim();
 
+        private static string Texts(GameObject go) => string.Join(" | ", go.GetComponentsInChildren<TMP_Text>()
+            .SelectMany(t => Plain(t.text).Split('\n')).Select(l => l.Trim()).Where(l => l.Length > 0));
+
         private static string Plain(string text) => Regex.Replace(text, "<[^>]*>", "").Replace("\u200b", "");
 
         /// <summary>The texts of every open canvas and of the keybind menu, in tree order; toggles with their state.</summary>
@@ -100,7 +103,15 @@ namespace Host
             var toggle = go.GetComponent<Toggle>();
             if (toggle != null) { Console.WriteLine((toggle.isOn ? "[x] " : "[ ] ") + Caption(go)); return; }
             var button = go.GetComponent<Button>();
-            if (button != null && Caption(go).Length > 0) { Console.WriteLine("(" + Caption(go) + ")" + (button.interactable ? "" : " disabled")); return; }
+            if (button != null && Caption(go).Length > 0) { Console.WriteLine("(" + Texts(go) + ")" + (button.interactable ? "" : " disabled")); return; }
+            if (go.name == "Callout")
+            {
+                // A callout of the pad picture: which side of the picture it stands on, and its lines.
+                var rt = (RectTransform)go.transform;
+                var side = rt.anchoredPosition.x < ((RectTransform)rt.parent).rect.width / 2f ? "left" : "right";
+                Console.WriteLine("callout " + side + ": " + Texts(go));
+                return;
+            }
             var text = go.GetComponent<TMP_Text>();
             if (text != null)
                 foreach (var l in Plain(text.text).Split('\n'))

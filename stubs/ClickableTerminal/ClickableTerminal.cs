@@ -1,5 +1,6 @@
 // Stand-in for the ClickableTerminal mod: clickable buttons over the terminal while it is in use. TRANSMIT opens a
-// window, MONITOR opens a page that takes typed text, MODS lists the commands other mods added, MENU goes back.
+// window, MONITOR opens a page that takes typed text, MODS lists the commands other mods added, MENU goes back;
+// CONFIRM and DENY answer the terminal's question.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,6 +44,8 @@ namespace ClickableTerminal
             Button(canvas, "MONITOR", () => Navigator.Current = new View { Page = new MenuPage { Send = text => Commands.Submit(terminal, text) } });
             Button(canvas, "MODS", () => Navigator.Current = new View { Page = new MenuPage() });
             Button(canvas, "MENU", () => Navigator.Current = null);
+            Button(canvas, "CONFIRM", () => Commands.Submit(terminal, "confirm"));
+            Button(canvas, "DENY", () => Commands.Submit(terminal, "deny"));
             foreach (var entry in Api.TerminalMenu.Entries)
                 Button(canvas, entry.Text, () => Commands.Submit(terminal, entry.Command));
             return canvas;

@@ -36,10 +36,14 @@ internal static class HostRun
         return output.Result + error.Result;
     }
 
-    /// <summary>The output after the last echo of this command line.</summary>
+    /// <summary>What each `screen` printed, in order.</summary>
+    internal static string[] Screens(string output) =>
+        System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(output.Split("> screen\n")[1..], s => s.Split("\n> ")[0]));
+
+    /// <summary>The output after the first echo of this command line.</summary>
     internal static string After(string output, string command)
     {
-        int i = output.LastIndexOf("> " + command + "\n", StringComparison.Ordinal);
+        int i = output.IndexOf("> " + command + "\n", StringComparison.Ordinal);
         Assert.True(i >= 0, "no command " + command + " in:\n" + output);
         return output.Substring(i);
     }

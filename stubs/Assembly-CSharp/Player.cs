@@ -89,6 +89,8 @@ namespace GameNetcodeStuff
 
         /// <summary>The camera turn (yaw, pitch) of the last look update, in degrees.</summary>
         public Vector2 lastLookTurn;
+        public float cameraYaw;
+        public float cameraPitch;
 
         private void Awake()
         {
@@ -116,6 +118,8 @@ namespace GameNetcodeStuff
         {
             Vector2 look = playerActions.Movement.Look.ReadValue<Vector2>() * 0.008f * IngamePlayerSettings.Instance.settings.lookSensitivity;
             lastLookTurn = look;
+            cameraYaw = (cameraYaw + look.x) % 360f;
+            cameraPitch = Mathf.Clamp(cameraPitch - look.y, -85f, 85f);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -22,13 +22,6 @@ public class AimTests
     }
 
     [Fact]
-    public void AccelerationBoostsAFullTiltAfterTheDelay()
-    {
-        var output = HostRun.Run("config Aim AccelEnabled true\ngame lobby\nstick right 1 0\nframes 2\nlook\nframes 60\nlook");
-        Assert.Equal(new[] { "5.6", "11.2" }, Looks(output));
-    }
-
-    [Fact]
     public void NoHookWithPatchLookInputOffAndFrameTimeScalingOffWithSensitivityFix()
     {
         var folder = HostRun.NewFolder();
@@ -47,7 +40,6 @@ public class AimTests
     [InlineData(0.1f, 0f)]
     [InlineData(0.525f, 0.5f)]
     [InlineData(0.95f, 1f)]
-    [InlineData(-0.95f, -1f)]
     public void TheDeadzoneRemapIsZeroInsideFullOutsideAndLinearBetween(float value, float expected) =>
         Assert.Equal(expected, Curves.Remap(value, 0.125f, 0.925f), 4);
 

@@ -88,8 +88,7 @@ namespace Host
                 case "dead": player.isPlayerDead = true; break;
                 case "build": ShipBuildModeManager.Instance.InBuildMode = true; break;
                 case "remap":
-                    var panel = UnityEngine.Object.FindObjectsOfType<GameObject>().Concat(UnityEngine.Resources.FindObjectsOfTypeAll<GameObject>())
-                        .First(g => g.GetComponent<KepRemapPanel>() != null);
+                    var panel = UnityEngine.Resources.FindObjectsOfTypeAll<KepRemapPanel>().First().gameObject;
                     panel.SetActive(!panel.activeSelf);
                     break;
                 case "quickmenu":

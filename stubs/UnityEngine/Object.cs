@@ -403,7 +403,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine(message);
         public static void LogException(Exception e) => Console.WriteLine("[Exception] " + e);
     }
 
@@ -442,9 +441,6 @@ namespace UnityEngine
             }
             Object.FlushDestroys();
         }
-
-        /// <summary>Loads a new scene: everything that is not DontDestroyOnLoad goes.</summary>
-        public static void LoadScene(string name) => SceneManager.LoadScene(name);
     }
 }
 
@@ -459,8 +455,7 @@ namespace UnityEngine.SceneManagement
     {
         private static Scene _active = new Scene { name = "InitSceneLaunchOptions" };
         public static event Events.UnityAction<Scene, Scene> activeSceneChanged;
-        public static Scene GetActiveScene() => _active;
-
+        /// <summary>Loads a new scene: everything that is not DontDestroyOnLoad goes.</summary>
         public static void LoadScene(string name)
         {
             foreach (var go in Object.Live.OfType<GameObject>().Where(g => g.transform.parent is null && !g.dontDestroy).ToList())

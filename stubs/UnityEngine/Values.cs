@@ -116,12 +116,6 @@ namespace UnityEngine
             for (int i = 0; i < colors.Length; i++) Write(i * 4, colors[i]);
         }
 
-        public Color32 GetPixel32(int x, int y)
-        {
-            int i = (y * width + x) * 4;
-            return new Color32(_data[i], _data[i + 1], _data[i + 2], _data[i + 3]);
-        }
-
         /// <summary>Refuses data that is not exactly width x height x 4 bytes, as Unity does.</summary>
         public void LoadRawTextureData(byte[] data)
         {

@@ -11,19 +11,29 @@ public class LayoutPageTests
     [Fact]
     public void F5InALobbyShowsThePadPageAndBlocksMoveAndJumpUntilClosed()
     {
-        var output = HostRun.Run("game lobby\nkey f5\nscreen\npad buttonSouth\nclick Close\npad buttonSouth");
+        var output = HostRun.Run("game lobby\nkey f5\nscreen\npad buttonSouth\nclick Close\npad buttonSouth", "--with", OtherMod);
         var screen = HostRun.After(output, "screen");
         Assert.Contains("CONTROLLER LAYOUT", screen);
         Assert.Contains("[x] On foot", screen);
         Assert.Contains("[x] Emotes", screen);
         Assert.Contains("[ ] Cruiser (driving)", screen);
-        Assert.Contains("callout right: A | Jump", screen);
+        Assert.Contains("callout right: A | Jump | ? OtherMod: Shout", screen);
         Assert.Contains("callout left: LB | Inspect item", screen);
         Assert.Contains("callout right: Right stick | Look", screen);
-        Assert.Contains("No conflicts   |   Contexts: On foot, Emotes (auto: on foot)   |   Icons: XboxGlyphs", screen);
+        Assert.Contains("Contexts: On foot, Emotes (auto: on foot)   |   Icons: XboxGlyphs", screen);
         var whileOpen = screen.Substring(0, screen.IndexOf("> click Close"));
         Assert.DoesNotContain("the player jumps", whileOpen);
+        Assert.DoesNotContain("shout", whileOpen);
         Assert.Contains("[Game] the player jumps", HostRun.After(output, "click Close"));
+        Assert.Contains("[Info: OtherMod] shout", HostRun.After(output, "click Close"));
+    }
+
+    [Fact]
+    public void TheContextsFollowWhatThePlayerIsDoingAndTheHotkeyWaitsAtTheTerminal()
+    {
+        Assert.Contains("Contexts: Spectating (auto: dead)", HostRun.Screens(HostRun.Run("game lobby\ngame dead\nkey f5\nscreen"))[0]);
+        Assert.Contains("Contexts: Ship build mode (auto: in build mode)", HostRun.Screens(HostRun.Run("game lobby\ngame build\nkey f5\nscreen"))[0]);
+        Assert.DoesNotContain("CONTROLLER LAYOUT", HostRun.Screens(HostRun.Run("game lobby\ngame terminal\nkey f5\nscreen"))[0]);
     }
 
     [Fact]

@@ -11,7 +11,11 @@ public class OtherModPlugin : BaseUnityPlugin
 {
     internal static OtherActions Actions;
 
-    private void Awake() => Actions = new OtherActions();
+    private void Awake()
+    {
+        Actions = new OtherActions();
+        Actions.Shout.performed += _ => Logger.LogInfo("shout");
+    }
 }
 
 public class OtherActions : LcInputActions

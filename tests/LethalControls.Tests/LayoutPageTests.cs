@@ -17,7 +17,7 @@ public class LayoutPageTests
         Assert.Contains("[x] On foot", screen);
         Assert.Contains("[x] Emotes", screen);
         Assert.Contains("[ ] Cruiser (driving)", screen);
-        Assert.Contains("callout right: A | Jump | ? OtherMod: Shout", screen);
+        Assert.Contains("callout right: A | ? Jump | ? OtherMod: Shout", screen);
         Assert.Contains("callout left: LB | Inspect item", screen);
         Assert.Contains("callout right: Right stick | Look", screen);
         Assert.Contains("Contexts: On foot, Emotes (auto: on foot)   |   Icons: XboxGlyphs", screen);

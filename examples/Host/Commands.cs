@@ -1,4 +1,4 @@
-// The host's commands: frames, keys, pad buttons and sticks, clicks, what the screen shows, the game's actions,
+// The host's commands: frames, keys, pad buttons and sticks, mouse movement, clicks, what the screen shows, the game's actions,
 // config edits, rebinds and the last camera turn.
 using System;
 using System.Globalization;
@@ -32,6 +32,9 @@ namespace Host
                 case "stick":
                     var stick = words[1] == "left" ? Gamepad.current.leftStick : Gamepad.current.rightStick;
                     stick.SetRaw(new Vector2(Float(words[2]), Float(words[3])));
+                    break;
+                case "mouse":
+                    Mouse.current.delta.SetRaw(new Vector2(Float(words[1]), Float(words[2])));
                     break;
                 case "click": Click(string.Join(" ", words.Skip(1))); break;
                 case "screen": Screen(); break;

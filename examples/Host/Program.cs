@@ -18,6 +18,7 @@ namespace Host
             Paths.ConfigPath = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config");
             InputSystem.AddDevice<Keyboard>();
             InputSystem.AddDevice<Gamepad>();
+            InputSystem.AddDevice<Mouse>();
             var game = new Game();
             game.Boot();
 

@@ -15,9 +15,10 @@ public class AimTests
     {
         var output = HostRun.Run("game lobby\nstick right 0.5 0\nframes 2\nlook\nconfig Aim SensX 2\nframes 1\nlook\n"
             + "config Aim Enabled false\nframes 1\nlook\nconfig Aim Enabled true\nconfig Aim InnerDeadzone 0.95\nframes 1\nlook\n"
-            + "config Aim SensY 3\nconfig Aim InnerDeadzone 0.125\nconfig Aim VehicleMult 2\ngame drive\nframes 1\nlook");
-        // Vanilla: (0.5 - 0.125) / 0.8 of full tilt, x70, x0.008, x look sensitivity 10.
-        Assert.Equal(new[] { "2.625", "5.25", "2.625", "0", "10.5" }, Looks(output));
+            + "config Aim SensY 3\nconfig Aim InnerDeadzone 0.125\nconfig Aim VehicleMult 2\ngame drive\nframes 1\nlook\n"
+            + "stick right 0 0\nmouse 10 0\nframes 1\nlook");
+        // Vanilla: (0.5 - 0.125) / 0.8 of full tilt, x70, x0.008, x look sensitivity 10. The mouse is left as it is.
+        Assert.Equal(new[] { "2.625", "5.25", "2.625", "0", "10.5", "0.8" }, Looks(output));
         Assert.Single(Regex.Matches(output, "aim: config adjusted for this session: InnerDeadzone 0.9 must be at least 0.05 below OuterDeadzone 0.925"));
     }
 

@@ -17,13 +17,10 @@ public enum MissingReason { SetHasNoSuchAction, NoMatchingBinding, AmbiguousMatc
 /// numbers keep their literal text.</summary>
 public static class JsonReader
 {
-    /// <summary>Deeper nesting than this is refused, so a hostile file cannot exhaust the stack.</summary>
-    public const int MaxDepth = 128;
-
     public static JsonValue Parse(string text)
     {
         var reader = new Reader(text ?? "");
-        var value = reader.Value(0);
+        var value = reader.Value();
         reader.SkipSpace();
         if (!reader.AtEnd) throw reader.Error("the end of the text");
         return value;
@@ -55,15 +52,14 @@ public static class JsonReader
             return new JsonParseException("expected " + expected + " at position " + _i + " (line " + line + ", column " + column + "), found " + found);
         }
 
-        internal JsonValue Value(int depth)
+        internal JsonValue Value()
         {
             SkipSpace();
-            if (depth > MaxDepth) throw Error("at most " + MaxDepth + " levels of nesting");
             if (AtEnd) throw Error("a value");
             switch (_s[_i])
             {
-                case '{': return Object(depth);
-                case '[': return Array(depth);
+                case '{': return Object();
+                case '[': return Array();
                 case '"': return JsonValue.Str(String());
                 case 't': Literal("true"); return JsonValue.True;
                 case 'f': Literal("false"); return JsonValue.False;
@@ -74,7 +70,7 @@ public static class JsonReader
             }
         }
 
-        private JsonValue Object(int depth)
+        private JsonValue Object()
         {
             var obj = JsonValue.NewObject();
             _i++;
@@ -87,7 +83,7 @@ public static class JsonReader
                 var key = String();
                 SkipSpace();
                 Expect(':');
-                obj.Set(key, Value(depth + 1));
+                obj.Set(key, Value());
                 SkipSpace();
                 if (!AtEnd && _s[_i] == ',') { _i++; continue; }
                 if (!AtEnd && _s[_i] == '}') { _i++; return obj; }
@@ -95,7 +91,7 @@ public static class JsonReader
             }
         }
 
-        private JsonValue Array(int depth)
+        private JsonValue Array()
         {
             var arr = JsonValue.NewArray();
             _i++;
@@ -103,7 +99,7 @@ public static class JsonReader
             if (!AtEnd && _s[_i] == ']') { _i++; return arr; }
             while (true)
             {
-                arr.Add(Value(depth + 1));
+                arr.Add(Value());
                 SkipSpace();
                 if (!AtEnd && _s[_i] == ',') { _i++; continue; }
                 if (!AtEnd && _s[_i] == ']') { _i++; return arr; }

@@ -172,10 +172,13 @@ namespace UnityEngine
 
         internal override void DestroyNow()
         {
+            // OnDisable through the whole tree once, then OnDestroy; marked destroyed before the children and
+            // components go, so neither hears OnDisable or OnDestroy a second time.
             if (activeInHierarchy) Propagate(false);
-            foreach (var child in transform.children.ToList()) child.gameObject.DestroyNow();
             foreach (var mb in components.OfType<MonoBehaviour>().ToList())
                 if (mb.awoken) mb.Send("OnDestroy");
+            destroyed = true;
+            foreach (var child in transform.children.ToList()) child.gameObject.DestroyNow();
             foreach (var c in components.ToList()) c.DestroyNow();
             transform.parent?.children.Remove(transform);
             base.DestroyNow();

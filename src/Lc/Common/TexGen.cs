@@ -147,9 +147,8 @@ namespace Lc.Common
             float ox = Math.Max(dx, 0f), oy = Math.Max(dy, 0f);
             float outside = (float)Math.Sqrt(ox * ox + oy * oy);
             float inside = Math.Min(Math.Max(dx, dy), 0f);
-            // Example: w=h=28, r=12, point (14,0.5) gives dx=-12, dy=1.5, so distance 1.5-12=-10.5
-            // is... corrected: outside 1.5, inside 0, result 1.5-12=-10.5, half a pixel inside the
-            // top edge.
+            // Example: w=h=28, r=12, point (14,0.5) gives dx=-2, dy=11.5, so outside 11.5, inside 0
+            // and the result 11.5-12=-0.5, half a pixel inside the top edge.
             return outside + inside - r;
         }
 

@@ -35,6 +35,9 @@ public static class JsonReader
 
         internal bool AtEnd => _i >= _s.Length;
 
+        /// <summary>An ASCII digit next: JSON numbers have no other digits.</summary>
+        private bool AtDigit => !AtEnd && _s[_i] >= '0' && _s[_i] <= '9';
+
         internal void SkipSpace()
         {
             while (_i < _s.Length && (_s[_i] == ' ' || _s[_i] == '\t' || _s[_i] == '\n' || _s[_i] == '\r')) _i++;
@@ -65,7 +68,7 @@ public static class JsonReader
                 case 'f': Literal("false"); return JsonValue.False;
                 case 'n': Literal("null"); return JsonValue.Null;
                 default:
-                    if (_s[_i] == '-' || char.IsDigit(_s[_i])) return Number();
+                    if (_s[_i] == '-' || AtDigit) return Number();
                     throw Error("a value");
             }
         }
@@ -158,20 +161,20 @@ public static class JsonReader
         {
             int start = _i;
             if (_s[_i] == '-') _i++;
-            if (AtEnd || !char.IsDigit(_s[_i])) throw Error("a digit");
+            if (!AtDigit) throw Error("a digit");
             if (_s[_i] == '0') _i++;
             else Digits();
             if (!AtEnd && _s[_i] == '.')
             {
                 _i++;
-                if (AtEnd || !char.IsDigit(_s[_i])) throw Error("a digit after '.'");
+                if (!AtDigit) throw Error("a digit after '.'");
                 Digits();
             }
             if (!AtEnd && (_s[_i] == 'e' || _s[_i] == 'E'))
             {
                 _i++;
                 if (!AtEnd && (_s[_i] == '+' || _s[_i] == '-')) _i++;
-                if (AtEnd || !char.IsDigit(_s[_i])) throw Error("a digit in the exponent");
+                if (!AtDigit) throw Error("a digit in the exponent");
                 Digits();
             }
             return JsonValue.RawNumber(_s.Substring(start, _i - start));
@@ -179,7 +182,7 @@ public static class JsonReader
 
         private void Digits()
         {
-            while (!AtEnd && _s[_i] >= '0' && _s[_i] <= '9') _i++;
+            while (AtDigit) _i++;
         }
     }
 }

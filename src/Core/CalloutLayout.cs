@@ -16,22 +16,20 @@ namespace LethalControls.Core
             var offset = new float[n];
             for (int i = 1; i < n; i++) offset[i] = offset[i - 1] + heights[i - 1] + gap;
             // With the offsets removed, keeping order and gaps means the starts never decrease.
+            // A cluster's start is the mean of its members' starts, so its size is its weight.
             var value = new float[n];
-            var weight = new int[n];
             var count = new int[n];
             int blocks = 0;
             for (int i = 0; i < n; i++)
             {
                 value[blocks] = targets[i] - heights[i] / 2f - offset[i];
-                weight[blocks] = 1;
                 count[blocks] = 1;
                 blocks++;
                 while (blocks > 1 && value[blocks - 2] > value[blocks - 1])
                 {
-                    int w = weight[blocks - 2] + weight[blocks - 1];
-                    value[blocks - 2] = (value[blocks - 2] * weight[blocks - 2] + value[blocks - 1] * weight[blocks - 1]) / w;
-                    weight[blocks - 2] = w;
-                    count[blocks - 2] += count[blocks - 1];
+                    int w = count[blocks - 2] + count[blocks - 1];
+                    value[blocks - 2] = (value[blocks - 2] * count[blocks - 2] + value[blocks - 1] * count[blocks - 1]) / w;
+                    count[blocks - 2] = w;
                     blocks--;
                 }
             }

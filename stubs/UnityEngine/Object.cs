@@ -121,7 +121,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public bool activeSelf => _active;
         public bool activeInHierarchy => !destroyed && _active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
-        internal bool DontDestroy => transform.root.gameObject.dontDestroy;
 
         public void SetActive(bool value)
         {

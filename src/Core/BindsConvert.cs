@@ -42,8 +42,8 @@ public static class BindsConvert
         {
             // Device inference needs the file's original path, because an unbound Path cannot
             // indicate a device.
-            var dev = BindingPaths.InferDevice(e.G, e.Orig, e.Path);
-            list.Add(new OverrideEntry(e.A, e.Orig, ImportPath(e.Path, vanilla, dev), e.G));
+            var dev = BindingPaths.InferDevice(e.Group, e.Orig, e.Path);
+            list.Add(new OverrideEntry(e.Action, e.Orig, ImportPath(e.Path, vanilla, dev), e.Group));
         }
         return list;
     }

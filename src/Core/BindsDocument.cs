@@ -86,11 +86,11 @@ namespace LethalControls.Core
                 var arr = JsonValue.NewArray();
                 foreach (var e in Sets[id])
                 {
-                    var o = JsonValue.NewObject().Set("a", e.A);
+                    var o = JsonValue.NewObject().Set("a", e.Action);
                     if (e.Part.Length > 0) o.Set("part", e.Part);
                     // Key order inside an entry is fixed (a, part, orig, path, g) so repeated
                     // saves of the same bindings give byte-identical text.
-                    o.Set("orig", e.Orig).Set("path", e.Path).Set("g", e.G);
+                    o.Set("orig", e.Orig).Set("path", e.Path).Set("g", e.Group);
                     arr.Add(o);
                 }
                 sets.Set(id, arr);
@@ -217,8 +217,8 @@ namespace LethalControls.Core
                         orig.AsString ?? "", path?.AsString ?? "", item.Get("g")?.AsString ?? "");
                     // The length check runs after conversion, so absent fields count as length
                     // zero.
-                    if (entry.A.Length > MaxStringLength || entry.Orig.Length > MaxStringLength
-                        || entry.Path.Length > MaxStringLength || entry.Part.Length > MaxStringLength || entry.G.Length > MaxStringLength)
+                    if (entry.Action.Length > MaxStringLength || entry.Orig.Length > MaxStringLength
+                        || entry.Path.Length > MaxStringLength || entry.Part.Length > MaxStringLength || entry.Group.Length > MaxStringLength)
                         throw new BindsFormatException("Entry " + idx + " of set \"" + Clip(id) + "\" has an over-long value.");
 
                     // A linear search per entry keeps the first position of a duplicate while
@@ -227,7 +227,7 @@ namespace LethalControls.Core
                     int dupIdx = list.FindIndex(x => x.SameIdentity(entry));
                     if (dupIdx >= 0)
                     {
-                        doc.Warnings.Add("Duplicate entry " + entry.A + " in \"" + id + "\": the later one wins.");
+                        doc.Warnings.Add("Duplicate entry " + entry.Action + " in \"" + id + "\": the later one wins.");
                         list[dupIdx] = entry;
                     }
                     else list.Add(entry);

@@ -14,15 +14,15 @@ public sealed class BindEntry : IEquatable<BindEntry>
     /// </summary>
     public BindEntry(string action, string part, string orig, string path, string group)
     {
-        A = action ?? "";
+        Action = action ?? "";
         Part = part ?? "";
         Orig = orig ?? "";
         Path = path ?? "";
-        G = group ?? "";
+        Group = group ?? "";
     }
 
     /// <summary>Action id, "lethalcompany/jump".</summary>
-    public string A { get; }
+    public string Action { get; }
 
     /// <summary>Part name of a group/composite sub-binding, "" for a whole-action bind.</summary>
     public string Part { get; }
@@ -34,15 +34,15 @@ public sealed class BindEntry : IEquatable<BindEntry>
     public string Path { get; }
 
     /// <summary>Binding groups ("" if none).</summary>
-    public string G { get; }
+    public string Group { get; }
 
     /// <summary>Inferred device (from groups -> orig -> effective path); null if indeterminate.</summary>
-    public DeviceKind? Device => BindingPaths.DeviceOfGroup(G)
+    public DeviceKind? Device => BindingPaths.DeviceOfGroup(Group)
         ?? BindingPaths.DeviceOfPath(Orig) ?? BindingPaths.DeviceOfPath(Path);
 
     /// <summary>Same logical bind (everything but the path)?</summary>
     public bool SameIdentity(BindEntry other)
-        => A == other.A && Part == other.Part && Orig == other.Orig && G == other.G;
+        => Action == other.Action && Part == other.Part && Orig == other.Orig && Group == other.Group;
 
     /// <summary>
     /// The == operator on strings is ordinal, matching BindKey's comparison.
@@ -55,8 +55,8 @@ public sealed class BindEntry : IEquatable<BindEntry>
     /// <summary>
     /// The \x01 joins keep field boundaries distinct, so "ab"+"c" and "a"+"bc" hash differently.
     /// </summary>
-    public override int GetHashCode() => (A + "\x01" + Part + "\x01" + Orig + "\x01" + G + "\x01" + Path).GetHashCode();
+    public override int GetHashCode() => (Action + "\x01" + Part + "\x01" + Orig + "\x01" + Group + "\x01" + Path).GetHashCode();
 
     public override string ToString()
-        => A + (Part.Length > 0 ? "/" + Part : "") + " " + Orig + " -> " + Path + " [" + G + "]";
+        => Action + (Part.Length > 0 ? "/" + Part : "") + " " + Orig + " -> " + Path + " [" + Group + "]";
 }

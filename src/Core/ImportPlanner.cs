@@ -50,7 +50,7 @@ namespace LethalControls.Core
                 // Only AmbiguousMatch reaches this branch.
                 default: why = "several bindings could match"; break;
             }
-            return Entry.A + part + ": " + why;
+            return Entry.Action + part + ": " + why;
         }
     }
 
@@ -169,7 +169,7 @@ namespace LethalControls.Core
                     // Pass 1: same action, same part, same default. Repeated entries release
                     // their matches in file order, so two Jump+Y bindings stay two binds.
                     BindRow row = System.Linq.Enumerable.FirstOrDefault(set.Rows, r =>
-                        !matched.Contains(r) && r.Action == entry.A && r.Part == entry.Part && r.OrigPath == entry.Orig && r.Group == entry.G);
+                        !matched.Contains(r) && r.Action == entry.Action && r.Part == entry.Part && r.OrigPath == entry.Orig && r.Group == entry.Group);
                     if (row != null)
                     {
                         matched.Add(row);
@@ -185,7 +185,7 @@ namespace LethalControls.Core
                 {
                     // This checks all rows, including ones already matched. An action whose rows
                     // are all taken is reported as NoMatchingBinding, not as gone.
-                    if (!System.Linq.Enumerable.Any(set.Rows, r => r.Action == entry.A))
+                    if (!System.Linq.Enumerable.Any(set.Rows, r => r.Action == entry.Action))
                     {
                         Missing(plan, summary, setId, entry, MissingReason.SetHasNoSuchAction);
                         continue;
@@ -193,7 +193,7 @@ namespace LethalControls.Core
                     // The device filter applies only when the entry names a device. Without one,
                     // rows on both devices compete, which makes an ambiguous result more likely.
                     List<BindRow> candidates = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(set.Rows, r =>
-                        !matched.Contains(r) && r.Action == entry.A && r.Part == entry.Part && (!entry.Device.HasValue || r.Device == entry.Device.Value)));
+                        !matched.Contains(r) && r.Action == entry.Action && r.Part == entry.Part && (!entry.Device.HasValue || r.Device == entry.Device.Value)));
                     if (candidates.Count == 1)
                     {
                         matched.Add(candidates[0]);

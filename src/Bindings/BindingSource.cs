@@ -5,21 +5,20 @@ using BepInEx.Bootstrap;
 using LethalControls.Core;
 using Lc.Common;
 using UnityEngine.InputSystem;
-using CBindSet = LethalControls.Core.BindSet;
 
 namespace LethalControls.Bindings;
 
 /// <summary>One readable asset with its presentation and (for a mod) owner.</summary>
 internal sealed class SourceSet
 {
-    internal SourceSet(CBindSet set, InputActionAsset? asset, ModActions? mod)
+    internal SourceSet(BindSet set, InputActionAsset? asset, ModActions? mod)
     {
         Set = set;
         Asset = asset;
         Mod = mod;
     }
 
-    internal CBindSet Set { get; }
+    internal BindSet Set { get; }
     // The asset these rows were read from, or null.
     internal InputActionAsset? Asset { get; }
     // The registered mod with actions in this set, or null for vanilla.
@@ -37,7 +36,7 @@ internal sealed class BindingSnapshot
 
     internal List<SourceSet> Sources { get; }
     internal ContextTable Table { get; }
-    internal IEnumerable<CBindSet> Sets => Sources.Select(s => s.Set);
+    internal IEnumerable<BindSet> Sets => Sources.Select(s => s.Set);
 
     internal SourceSet? Find(string setId) => Sources.FirstOrDefault(s => s.Set.Id == setId);
 }
@@ -79,7 +78,7 @@ internal static class BindingSource
         return new BindingSnapshot(sources, table);
     }
 
-    internal static CBindSet ReadAsset(string setId, string displayName, InputActionAsset asset,
+    internal static BindSet ReadAsset(string setId, string displayName, InputActionAsset asset,
         bool vanilla, ModInfo? mod)
     {
         List<BindRow> rows = new();
@@ -117,7 +116,7 @@ internal static class BindingSource
                     rows.Add(new BindRow(setId, action.name, part, i, path, effectivePath, groups, label, device));
                 }
             }
-        return new CBindSet(setId, displayName, rows, mod);
+        return new BindSet(setId, displayName, rows, mod);
     }
 
     // Locates the InputBinding an edited row refers to. The stored index is checked first and

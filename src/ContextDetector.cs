@@ -7,6 +7,7 @@
 using System.Collections.Generic;
 using GameNetcodeStuff;
 using Lc.Common;
+using LethalControls.Core;
 using LethalControls.UI;
 
 namespace LethalControls
@@ -31,35 +32,35 @@ namespace LethalControls
                     if (player == null)
                     {
                         // Outside a game the on-foot and emote bindings are shown.
-                        return new List<string> { "OnFoot", "Emotes" };
+                        return new List<string> { ContextIds.OnFoot, ContextIds.Emotes };
                     }
                     // The order of these checks is the priority; a dead player at the terminal
                     // reports only Spectating.
                     if (player.isPlayerDead)
                     {
                         why = "dead";
-                        return new List<string> { "Spectating" };
+                        return new List<string> { ContextIds.Spectating };
                     }
                     if (player.inTerminalMenu)
                     {
                         why = "using the terminal";
-                        return new List<string> { "Terminal" };
+                        return new List<string> { ContextIds.Terminal };
                     }
                     ShipBuildModeManager buildMode = ShipBuildModeManager.Instance;
                     if (buildMode != null && buildMode.InBuildMode)
                     {
                         why = "in build mode";
-                        return new List<string> { "BuildMode" };
+                        return new List<string> { ContextIds.BuildMode };
                     }
                     if (Driving())
                     {
                         why = "driving";
-                        return new List<string> { "Cruiser" };
+                        return new List<string> { ContextIds.Cruiser };
                     }
                     why = "on foot";
-                    return new List<string> { "OnFoot", "Emotes" };
+                    return new List<string> { ContextIds.OnFoot, ContextIds.Emotes };
                 },
-                new List<string> { "OnFoot" });
+                new List<string> { ContextIds.OnFoot });
             reason = why;
             return result;
         }

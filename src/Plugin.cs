@@ -5,6 +5,7 @@ using BepInEx.Configuration;
 using HarmonyLib;
 using Lc.Common;
 using LethalControls.Aim;
+using LethalControls.Bindings;
 using LethalControls.Core;
 using LethalControls.Favorites;
 using LethalControls.UI;
@@ -12,8 +13,8 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 
 namespace LethalControls;
-[BepInPlugin("dev.valronex.LethalControls", "LethalControls", "0.2.8")]
-[BepInDependency("com.rune580.LethalCompanyInputUtils")]
+[BepInPlugin(MyPluginInfo.PLUGIN_GUID, MyPluginInfo.PLUGIN_NAME, MyPluginInfo.PLUGIN_VERSION)]
+[BepInDependency(InputUtilsBridge.Guid)]
 public class Plugin : BaseUnityPlugin
 {
 	/// <summary>
@@ -72,7 +73,7 @@ public class Plugin : BaseUnityPlugin
 			Log.Error("Could not create the overlay host: " + e);
 		}
 
-		Log.Info("LethalControls 0.2.8 loaded (" + CoreInfo.Describe() + ")");
+		Log.Info(MyPluginInfo.PLUGIN_NAME + " " + MyPluginInfo.PLUGIN_VERSION + " loaded (" + CoreInfo.Describe() + ")");
 	}
 
 	/// <summary>Applies each patch class independently: one incompatibility degrades that
@@ -81,7 +82,7 @@ public class Plugin : BaseUnityPlugin
 	{
 		// Without a Harmony instance no patch class can be applied, so the whole patch step is
 		// skipped.
-		try { _harmony = new Harmony("dev.valronex.LethalControls"); }
+		try { _harmony = new Harmony(MyPluginInfo.PLUGIN_GUID); }
 		catch (Exception e)
 		{
 			Log.Error("Harmony is unavailable; menu buttons and overlay hooks are disabled: " + e);

@@ -93,7 +93,7 @@ namespace LethalControls.Aim
             }
             try
             {
-                new Harmony("dev.valronex.LethalControls.aim").CreateClassProcessor(typeof(LookInputPatch)).Patch();
+                new Harmony(MyPluginInfo.PLUGIN_GUID + HarmonyIdSuffix).CreateClassProcessor(typeof(LookInputPatch)).Patch();
             }
             catch (System.Exception ex)
             {

@@ -51,7 +51,7 @@ internal static class BindingSource
         InputActionAsset? vanillaAsset = VanillaBridge.Asset();
         if (vanillaAsset != null)
         {
-            sources.Add(new SourceSet(ReadAsset("vanilla", "Lethal Company", vanillaAsset, vanilla: true, mod: null),
+            sources.Add(new SourceSet(ReadAsset(BindRow.VanillaSetId, "Lethal Company", vanillaAsset, vanilla: true, mod: null),
                 vanillaAsset, null));
         }
         else Log.WarnOnce("Controls.NoVanilla", "Vanilla input actions are not available yet; only mod binds are listed.");

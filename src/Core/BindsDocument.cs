@@ -48,7 +48,7 @@ namespace LethalControls.Core
 
         /// <summary>Set ids in the deterministic serialization order: "vanilla" first, then mod guids and "fixed" ordinal.</summary>
         public IEnumerable<string> OrderedSetIds()
-            => Sets.Keys.OrderBy(k => k == "vanilla" ? 0 : 1).ThenBy(k => k, StringComparer.Ordinal);
+            => Sets.Keys.OrderBy(k => k == BindRow.VanillaSetId ? 0 : 1).ThenBy(k => k, StringComparer.Ordinal);
 
         /// <summary>The document tree with a deterministic key order.</summary>
         public JsonValue ToJson()

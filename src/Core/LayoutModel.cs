@@ -37,7 +37,7 @@ namespace LethalControls.Core
             var s = Row.Part.Length > 0 ? Label + " (" + Row.Part + ")" : Label;
             // The set name prefix is only used for mod rows; vanilla and fixed rows, or a call
             // without setName, show the plain text.
-            return Row.IsVanilla || Row.SetId == "fixed" || setName == null ? s : setName(Row.SetId) + ": " + s;
+            return Row.IsVanilla || Row.SetId == ContextTable.FixedSetId || setName == null ? s : setName(Row.SetId) + ": " + s;
         }
     }
 
@@ -99,7 +99,7 @@ namespace LethalControls.Core
             {
                 if (!row.IsBound) continue;
                 // a hidden mod set's rows take no part
-                if (setVisible != null && !row.IsVanilla && row.SetId != "fixed"
+                if (setVisible != null && !row.IsVanilla && row.SetId != ContextTable.FixedSetId
                     && !setVisible(row.SetId)) continue;
                 var canonical = BindingPaths.Canonical(row.Path);
                 if (canonical.Length == 0) continue;

@@ -98,7 +98,7 @@ internal static class ClickableTerminalBridge
 
             string desc = fav.Kind == FavoriteKind.Transmit
                 ? "LethalControls transmit preset: shows on everyone's signal translator ("
-                  + 9 + " characters max)."
+                  + TransmitPreset.MaxChars + " characters max)."
                 : "LethalControls favorite.";
             if (!ReflectionGuard.TryInvoke(_addCommand, null, new object[] { text, fav.Command, desc },
                     out _, ApiFeature))

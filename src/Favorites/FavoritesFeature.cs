@@ -32,7 +32,7 @@ internal static class FavoritesFeature
         {
             // The ".terminal" suffix gives these patches their own Harmony id, apart from the main
             // id.
-            new Harmony("dev.valronex.LethalControls" + HarmonyIdSuffix)
+            new Harmony(MyPluginInfo.PLUGIN_GUID + HarmonyIdSuffix)
                 .CreateClassProcessor(typeof(TerminalPatches)).Patch();
         }
         catch (Exception e)

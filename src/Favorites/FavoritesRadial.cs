@@ -154,7 +154,7 @@ internal sealed class FavoritesRadial : MonoBehaviour
         Vector2 input = pad.rightStick.ReadValue();
         // The stick reads first and the d-pad second, so a pressed d-pad direction overrides the
         // stick's slot. Both get the previous selection to keep when idle.
-        _selected = RadialLayout.SlotFromStick(input.x, input.y, _entries.Count, _selected, 0.5f, 8f);
+        _selected = RadialLayout.SlotFromStick(input.x, input.y, _entries.Count, _selected, RadialLayout.DefaultDeadzone, RadialLayout.DefaultHysteresisDegrees);
         _selected = RadialLayout.SlotFromDpad(pad.dpad.up.isPressed, pad.dpad.down.isPressed,
             pad.dpad.left.isPressed, pad.dpad.right.isPressed, _entries.Count, _selected);
         Refresh();

@@ -20,9 +20,9 @@ internal sealed class TerminalConfig
             "Terminal favorites on or off; applies live (the radial and new ClickableTerminal entries).");
         PatchTerminal = cfg.Bind(Section, "PatchTerminal", true,
             "Install the Terminal.Start postfix that adds the favorites to ClickableTerminal's MODS page. Restart to apply. The radial works without it.");
-        Favorites = cfg.Bind(Section, "Favorites", "view monitor|scan|switch",
+        Favorites = cfg.Bind(Section, "Favorites", FavoritesConfig.DefaultFavorites,
             "Terminal commands, separated by |, exactly as you would type them (e.g. view monitor|scan|switch|buy shovel 2). At most 5 words each. A buy favorite only opens the game's CONFIRM screen: you still confirm yourself.");
-        TransmitPresets = cfg.Bind(Section, "TransmitPresets", "GO BACK|HURRY|DANGER|LOOT SHIP",
+        TransmitPresets = cfg.Bind(Section, "TransmitPresets", FavoritesConfig.DefaultTransmitPresets,
             "Signal translator messages, separated by |. Letters, digits and spaces, at most 9 characters each (the game only sends that many).");
         RegisterInClickableTerminal = cfg.Bind(Section, "RegisterInClickableTerminal", true,
             "When ClickableTerminal is installed, add every favorite and transmit preset to its MODS page.");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lc.Common;
+using LethalControls.Core;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -25,12 +26,12 @@ internal static class UiKit
     /// green BuildMode, yellow Terminal, pink Emotes).</summary>
     private static readonly Dictionary<string, Color> ContextColors = new()
     {
-        ["OnFoot"] = new Color(1f, 0.69f, 0.3f),
-        ["Cruiser"] = new Color(0.3f, 0.72f, 1f),
-        ["Spectating"] = new Color(0.7f, 0.55f, 1f),
-        ["BuildMode"] = new Color(0.49f, 0.89f, 0.55f),
-        ["Terminal"] = new Color(0.91f, 0.89f, 0.42f),
-        ["Emotes"] = new Color(1f, 0.55f, 0.78f),
+        [ContextIds.OnFoot] = new Color(1f, 0.69f, 0.3f),
+        [ContextIds.Cruiser] = new Color(0.3f, 0.72f, 1f),
+        [ContextIds.Spectating] = new Color(0.7f, 0.55f, 1f),
+        [ContextIds.BuildMode] = new Color(0.49f, 0.89f, 0.55f),
+        [ContextIds.Terminal] = new Color(0.91f, 0.89f, 0.42f),
+        [ContextIds.Emotes] = new Color(1f, 0.55f, 0.78f),
     };
 
     /// <summary>

@@ -160,7 +160,7 @@ namespace LethalControls.Core.Aim
             AimSetting.Bool("FrameRateIndependent", true,
                 "Scale pad look by the frame time, so the stick turns the camera at the same speed at any frame rate " +
                 "(vanilla turns faster the higher your fps). At 60 fps it feels exactly like vanilla; above 60 fps " +
-                "the pad gets slower than vanilla. " + TurnRate.Describe(70f, 10f),
+                "the pad gets slower than vanilla. " + TurnRate.Describe(StickShaper.VanillaScale, 10f),
                 p => p.FrameRateIndependent, (p, v) => p.FrameRateIndependent = v),
             AimSetting.Float("SensX", 1f, 0.1f, 5f,
                 "Horizontal (yaw) pad look multiplier. Pad only: the mouse is never affected. 1 = vanilla.",

@@ -93,7 +93,7 @@ namespace LethalControls.Core.Favorites
                 var words = TerminalText.CollapseSpaces(entry).Split(' ');
                 // Needs a second word; a bare "transmit" falls through and is normalized as a
                 // plain command.
-                if (words.Length >= 2 && string.Equals(words[0], "transmit", StringComparison.OrdinalIgnoreCase))
+                if (words.Length >= 2 && string.Equals(words[0], TransmitPreset.Verb, StringComparison.OrdinalIgnoreCase))
                 {
                     AddTransmit(set, seen, string.Join(" ", words, 1, words.Length - 1));
                     continue;

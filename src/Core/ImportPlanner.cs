@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace LethalControls.Core
 {
@@ -70,7 +71,7 @@ namespace LethalControls.Core
         /// Falls back to the bare set id when the file had no mod info for the set, or its name is
         /// empty.
         /// </summary>
-        public string DisplayName { get { return this.Mod != null && this.Mod.Name.Length > 0 ? this.Mod.Name + " (" + SetId + ")" : SetId; } }
+        public string DisplayName { get { return Mod != null && Mod.Name.Length > 0 ? Mod.Name + " (" + SetId + ")" : SetId; } }
     }
 
     public sealed class SetSummary
@@ -114,15 +115,15 @@ namespace LethalControls.Core
 
         /// <summary>Does this shortcut cover the control in the scope being restored? An
         /// applies-everywhere control always does.</summary>
-        public bool InScope(BindRow row) { return Contexts.Count == 0 || System.Linq.Enumerable.Any(row.Contexts, c => System.Linq.Enumerable.Contains(Contexts, c.Context)); }
+        public bool InScope(BindRow row) { return Contexts.Count == 0 || row.Contexts.Any(c => Contexts.Contains(c.Context)); }
 
         /// <summary>The mode actually written when there is something to write. Replace is the
         /// first merge plus resets, and resets mean something only when restoring everything.</summary>
         public ImportMode FileMode { get { return Mode == ImportMode.Replace && Contexts.Count == 0 ? ImportMode.Replace : ImportMode.Merge; } }
 
         /// <summary>Every path row the plan touches: changes, resets and unchanged predictions.</summary>
-        public IEnumerable<PlannedBind> Targets { get { return System.Linq.Enumerable.Concat(System.Linq.Enumerable.Concat(Applies, Unchanged), Resets); } }
-        public IEnumerable<string> AffectedSetIds { get { return System.Linq.Enumerable.Select(Sets, s => s.SetId); } }
+        public IEnumerable<PlannedBind> Targets { get { return Applies.Concat(Unchanged).Concat(Resets); } }
+        public IEnumerable<string> AffectedSetIds { get { return Sets.Select(s => s.SetId); } }
         /// <summary>
         /// Counts resets as changes; rows predicted unchanged are left out.
         /// </summary>
@@ -141,7 +142,7 @@ namespace LethalControls.Core
             var plan = new ImportPlan(mode, doc.Include,
                 // A shortcut from another era may carry an id this build no longer has; no
                 // binding can live on it, so it is simply not in scope.
-                System.Linq.Enumerable.ToList(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(doc.Contexts, c => ContextIds.Resolve(c) ?? c))));
+                doc.Contexts.Select(c => ContextIds.Resolve(c) ?? c).Distinct().ToList());
             // Set ids are case-sensitive. If two installed sets share an id, the later one wins.
             var bySet = new Dictionary<string, BindSet>(System.StringComparer.Ordinal);
             foreach (BindSet set in installed) bySet[set.Id] = set;
@@ -168,7 +169,7 @@ namespace LethalControls.Core
                 {
                     // Pass 1: same action, same part, same default. Repeated entries release
                     // their matches in file order, so two Jump+Y bindings stay two binds.
-                    BindRow row = System.Linq.Enumerable.FirstOrDefault(set.Rows, r =>
+                    BindRow row = set.Rows.FirstOrDefault(r =>
                         !matched.Contains(r) && r.Action == entry.Action && r.Part == entry.Part && r.OrigPath == entry.Orig && r.Group == entry.Group);
                     if (row != null)
                     {
@@ -185,15 +186,15 @@ namespace LethalControls.Core
                 {
                     // This checks all rows, including ones already matched. An action whose rows
                     // are all taken is reported as NoMatchingBinding, not as gone.
-                    if (!System.Linq.Enumerable.Any(set.Rows, r => r.Action == entry.Action))
+                    if (!set.Rows.Any(r => r.Action == entry.Action))
                     {
                         Missing(plan, summary, setId, entry, MissingReason.SetHasNoSuchAction);
                         continue;
                     }
                     // The device filter applies only when the entry names a device. Without one,
                     // rows on both devices compete, which makes an ambiguous result more likely.
-                    List<BindRow> candidates = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(set.Rows, r =>
-                        !matched.Contains(r) && r.Action == entry.Action && r.Part == entry.Part && (!entry.Device.HasValue || r.Device == entry.Device.Value)));
+                    List<BindRow> candidates = set.Rows.Where(r =>
+                        !matched.Contains(r) && r.Action == entry.Action && r.Part == entry.Part && (!entry.Device.HasValue || r.Device == entry.Device.Value)).ToList();
                     if (candidates.Count == 1)
                     {
                         matched.Add(candidates[0]);

@@ -98,7 +98,7 @@ internal static class GlyphProvider
     private static IEnumerable<ControllerGlyph> All()
     {
         var mouse = ReflectionGuard.Run("Controls.GlyphMouseSet",
-            () => ControllerGlyph.MouseGlyphs, (ControllerGlyph) null);
+            () => ControllerGlyph.MouseGlyphs, null);
         // The scan goes through every loaded ControllerGlyph asset, loose or inactive ones
         // included; if it fails it yields an empty list and the Xbox and PlayStation choices find
         // no set.
@@ -114,6 +114,6 @@ internal static class GlyphProvider
         // An asset name containing "dual" in any letter case is enough to count as PlayStation.
         if (g.name.IndexOf("dual", System.StringComparison.OrdinalIgnoreCase) >= 0) return true;
         return g.validGamepadTypes != null &&
-            System.Linq.Enumerable.Any(g.validGamepadTypes, t => t != null && t.IndexOf("Dual", System.StringComparison.OrdinalIgnoreCase) >= 0);
+            g.validGamepadTypes.Any(t => t != null && t.IndexOf("Dual", System.StringComparison.OrdinalIgnoreCase) >= 0);
     }
 }

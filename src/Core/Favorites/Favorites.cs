@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace LethalControls.Core.Favorites
 {
@@ -161,7 +162,7 @@ namespace LethalControls.Core.Favorites
                 return false;
             }
             // Angle brackets are refused because TextMeshPro reads them as rich-text tags.
-            if (System.Linq.Enumerable.Any(command, c => char.IsControl(c) || c == '<' || c == '>'))
+            if (command.Any(c => char.IsControl(c) || c == '<' || c == '>'))
             {
                 problem = "Favorite " + label + " skipped: it contains control characters or '<' / '>'.";
                 return false;
@@ -180,7 +181,7 @@ namespace LethalControls.Core.Favorites
             }
             // A word that is any prefix of "confirm" or "deny" (e.g. "c", "de") is rejected,
             // matching the game's prefix matching of options.
-            var prompt = System.Linq.Enumerable.FirstOrDefault(words, w => System.Linq.Enumerable.Any(PromptWords, p => p.StartsWith(w, StringComparison.Ordinal)));
+            var prompt = words.FirstOrDefault(w => PromptWords.Any(p => p.StartsWith(w, StringComparison.Ordinal)));
             if (prompt != null)
             {
                 problem = "Favorite " + label + " skipped: the word \"" + prompt + "\" would answer a CONFIRM/DENY prompt; favorites never confirm.";

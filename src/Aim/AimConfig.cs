@@ -119,7 +119,7 @@ namespace LethalControls.Aim
             ReflectionGuard.Run("Controls.Aim.Config", () =>
             {
                 // Changes in other sections, and writes made by Apply, do not rebuild here.
-                if (_applying || e.ChangedSetting.Definition.Section != AimConfig.Section)
+                if (_applying || e.ChangedSetting.Definition.Section != Section)
                 {
                     return;
                 }

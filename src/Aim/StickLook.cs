@@ -82,20 +82,17 @@ namespace LethalControls.Aim
                     _scale = WrapperProbe.Probe(p);
                     _probedFor = p.playerActions;
                 }
-                bool dead = p.isPlayerDead;
-                bool climb = p.isClimbingLadder;
-                bool vehicle = p.inVehicleAnimation;
                 // Shaping starts from the unprocessed stick, not from v, so the action's own
                 // deadzone and processors are not applied twice.
                 Vector2 raw = stick.ReadUnprocessedValue();
-                var ctx = StickShaper.ContextOf(dead, climb, vehicle);
+                var ctx = StickShaper.ContextOf(p.isPlayerDead, p.isClimbingLadder, p.inVehicleAnimation);
                 var shaped = StickShaper.ShapeFrame(new Vector2f(raw.x, raw.y), AimConfig.Profile,
                     Time.deltaTime, Time.frameCount, ref _state, ctx, _scale);
                 // The processed look value is read again and handed to LookCombine together with v
                 // and the shaped stick.
-                var remainder = look.ReadValue<Vector2>();
-                var moveInput = LookCombine.Combine(new Vector2f(v.x, v.y), shaped, new Vector2f(remainder.x, remainder.y));
-                return new Vector2(moveInput.X, moveInput.Y);
+                var vanilla = look.ReadValue<Vector2>();
+                var combined = LookCombine.Combine(new Vector2f(v.x, v.y), shaped, new Vector2f(vanilla.x, vanilla.y));
+                return new Vector2(combined.X, combined.Y);
             }
             catch (Exception e)
             {

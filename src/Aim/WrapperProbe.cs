@@ -35,7 +35,7 @@ internal static class WrapperProbe
                 string ps = b.effectiveProcessors ?? "";
                 if (!ProcessorString.TryGetLookScale(ps, out var scale, out var unusedProcessors, out var error))
                 {
-                    Log.WarnOnce($"aim.probe.parse",
+                    Log.WarnOnce("aim.probe.parse",
                         $"aim: could not parse the pad look processors \"{ps}\" ({error}); using x=70 y=70.");
                     return StickShaper.VanillaScaleVector;
                 }

@@ -183,7 +183,7 @@ namespace LethalControls.Bindings
             return mapName.Length > 0 ? mapName : lc.GetType().FullName ?? "unknown";
         }
 
-        // CONFIG: InputUtils' "BindingOverridePriority" config entry.
+        // InputUtils' "BindingOverridePriority" config entry.
         internal static BindingOverridePriority Priority
         {
             get

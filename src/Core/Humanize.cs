@@ -81,12 +81,11 @@ namespace LethalControls.Core
                 // Pad lookups use the canonical path, while keyboard and mouse lookups below use
                 // the raw control text.
                 string padControl = BindingPaths.ControlOf(BindingPaths.Canonical(path));
-                (string, string) names;
-                if (PadNames.TryGetValue(padControl, out names)) return style == GlyphStyle.PlayStation ? names.Item2 : names.Item1;
+                if (PadNames.TryGetValue(padControl, out var names)) return style == GlyphStyle.PlayStation ? names.PlayStation : names.Xbox;
                 foreach (string stick in new[] { "leftStick", "rightStick" })
                 {
                     if (padControl.StartsWith(stick + "/", StringComparison.OrdinalIgnoreCase))
-                        return PadNames[stick].Item1 + " " + padControl.Substring(stick.Length + 1);
+                        return PadNames[stick].Xbox + " " + padControl.Substring(stick.Length + 1);
                 }
                 return Action(padControl.Replace('/', ' '));
             }
@@ -96,15 +95,13 @@ namespace LethalControls.Core
             // "Pointer".
             if (layout.IndexOf("Mouse", StringComparison.OrdinalIgnoreCase) >= 0 || layout.Equals("Pointer", StringComparison.OrdinalIgnoreCase))
             {
-                string mouseName;
                 // Unlisted mouse controls fall back to e.g. "scroll/x" becoming "Mouse scroll x".
-                return MouseNames.TryGetValue(control, out mouseName) ? mouseName : "Mouse " + Action(control.Replace('/', ' ')).ToLowerInvariant();
+                return MouseNames.TryGetValue(control, out var mouseName) ? mouseName : "Mouse " + Action(control.Replace('/', ' ')).ToLowerInvariant();
             }
 
-            string keyName;
             // Runs before the generic rules, so "numpadEnter" gets its own name rather than the
             // numpad rule's output.
-            if (KeyboardNames.TryGetValue(control, out keyName)) return keyName;
+            if (KeyboardNames.TryGetValue(control, out var keyName)) return keyName;
             // Single-character keys are shown uppercased, e.g. "a" as "A".
             if (control.Length == 1) return control.ToUpperInvariant();
             if (control.StartsWith("numpad", StringComparison.OrdinalIgnoreCase))
@@ -188,7 +185,7 @@ namespace LethalControls.Core
         };
 
         /// <summary>Gamepad names as (Xbox, PlayStation).</summary>
-        private static readonly Dictionary<string, (string, string)> PadNames = new Dictionary<string, (string, string)>(StringComparer.OrdinalIgnoreCase)
+        private static readonly Dictionary<string, (string Xbox, string PlayStation)> PadNames = new Dictionary<string, (string Xbox, string PlayStation)>(StringComparer.OrdinalIgnoreCase)
         {
             ["buttonSouth"] = ("A", "Cross"),
             ["buttonEast"] = ("B", "Circle"),

@@ -42,16 +42,15 @@ namespace LethalControls.Core
 
         public string AsString { get { return Kind == JsonKind.String ? _text : null; } }
 
-        public bool? AsBool { get { return Kind == JsonKind.Bool ? _bool : (bool?)null; } }
+        public bool? AsBool { get { return Kind == JsonKind.Bool ? _bool : null; } }
 
         public long? AsLong
         {
             get
             {
-                long n;
                 // Only a sign is allowed, so "1.0", "1e3" or values outside long's range give null
                 // here, though AsDouble may still read them.
-                return Kind == JsonKind.Number && long.TryParse(_text, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out n) ? n : (long?)null;
+                return Kind == JsonKind.Number && long.TryParse(_text, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out var n) ? n : null;
             }
         }
 
@@ -59,8 +58,7 @@ namespace LethalControls.Core
         {
             get
             {
-                double d;
-                return Kind == JsonKind.Number && double.TryParse(_text, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : (double?)null;
+                return Kind == JsonKind.Number && double.TryParse(_text, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : null;
             }
         }
 

@@ -19,7 +19,7 @@ namespace LethalControls.Core
         public IReadOnlyList<VanillaBinding> Bindings { get; }
 
         /// <summary>The non-composite rows, each paired with the device inferred from its path.</summary>
-        public System.Collections.Generic.IEnumerable<(VanillaBinding Binding, DeviceKind Device)> Concrete()
+        public IEnumerable<(VanillaBinding Binding, DeviceKind Device)> Concrete()
         {
             var concrete = Bindings.Where(b => !b.IsComposite).ToList();
             // Devices are gathered from every concrete row first so InferDevice can judge a path

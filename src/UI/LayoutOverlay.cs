@@ -67,16 +67,13 @@ namespace LethalControls.UI
             UiKit.PlaceTL(title.rectTransform, 220, 42, 400, 50);
 
             _tabPad = UiFactory.Button(p, "Controller", () => SetTab(false), new Vector2(220, 50), "TabController");
-            var tpRect = (RectTransform)_tabPad.transform;
-            UiKit.PlaceTL(tpRect, 610, 42, 220, 50);
+            UiKit.PlaceTL((RectTransform)_tabPad.transform, 610, 42, 220, 50);
 
             _tabKbm = UiFactory.Button(p, "Keyboard & mouse", () => SetTab(true), new Vector2(260, 50), "TabKbm");
-            var tkRect = (RectTransform)_tabKbm.transform;
-            UiKit.PlaceTL(tkRect, 860, 42, 260, 50);
+            UiKit.PlaceTL((RectTransform)_tabKbm.transform, 860, 42, 260, 50);
 
             _close = UiFactory.Button(p, "Close", Close, new Vector2(160, 50), "Close");
-            var cRect = (RectTransform)_close.transform;
-            UiKit.PlaceTL(cRect, 1730, 42, 160, 50);
+            UiKit.PlaceTL((RectTransform)_close.transform, 1730, 42, 160, 50);
 
             BuildLeftColumn(p);
 
@@ -92,7 +89,7 @@ namespace LethalControls.UI
             RebuildMain();
             // Focus starts on the auto toggle. If the left column is empty, focus falls back to
             // Close.
-            return _leftColumn.Count > 0 ? _leftColumn[0] : (Selectable)_close;
+            return _leftColumn.Count > 0 ? _leftColumn[0] : _close;
         }
 
         internal override Selectable OnRevealed()
@@ -108,7 +105,7 @@ namespace LethalControls.UI
         /// On any failure inside BindingSource.Read the guard yields null, and RebuildMain then
         /// shows the error message instead of a layout.
         /// </summary>
-        private void Refresh() => _snapshot = ReflectionGuard.Run("Controls.Layout.Read", BindingSource.Read, (BindingSnapshot)null);
+        private void Refresh() => _snapshot = ReflectionGuard.Run("Controls.Layout.Read", BindingSource.Read, null);
 
         private void ApplyAuto()
         {

@@ -10,18 +10,18 @@ namespace LethalControls.UI
         internal RectTransform Root { get; private set; }
         internal bool Closed { get; private set; }
 
-        internal UnityEngine.UI.Selectable Create(RectTransform root)
+        internal Selectable Create(RectTransform root)
         {
             Root = root;
             // Root is set before Build, so subclasses can already rely on it during construction.
             return Build(root);
         }
 
-        protected abstract UnityEngine.UI.Selectable Build(RectTransform root);
+        protected abstract Selectable Build(RectTransform root);
 
         /// <summary>Runs when a layer above this one closes and this one becomes topmost again.
         /// Returns the element to focus, or null to keep the current focus.</summary>
-        internal virtual UnityEngine.UI.Selectable OnRevealed() => null;
+        internal virtual Selectable OnRevealed() => null;
 
         internal virtual void OnClosed() { }
         /// <summary>

@@ -58,9 +58,8 @@ namespace LethalControls.Core.Favorites
             // lowercased text.
             if (words.Length == 0 || words[0] != BuyVerb) return command;
             if (!TryFindNumber(command, out var start, out var length)) return command;
-            int qty;
             if (!int.TryParse(command.Substring(start, length),
-                    System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out qty))
+                    System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out var qty))
                 return command;
             // Zero and amounts at or below the cap pass unchanged; only the first digit run is
             // replaced. Example: "buy 25 shovel", cap 10, gives "buy 10 shovel".

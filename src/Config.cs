@@ -1,13 +1,3 @@
-using BepInEx;
-using BepInEx.Configuration;
-using Lc.Common;
-using LethalControls.Aim;
-using LethalControls.Core;
-using LethalControls.Favorites;
-using LethalControls.UI;
-using UnityEngine;
-using UnityEngine.InputSystem;
-
 namespace LethalControls;
 
 /// <summary>

@@ -1,9 +1,3 @@
-using BepInEx;
-using BepInEx.Configuration;
-using Lc.Common;
-using LethalControls.Core;
-using UnityEngine.InputSystem;
-
 namespace LethalControls;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Lc.Common;
 
 namespace LethalControls.Core;
 

@@ -1,5 +1,3 @@
-using Lc.Common;
-
 namespace LethalControls.Core;
 
 /// <summary>

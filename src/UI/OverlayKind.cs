@@ -1,16 +1,3 @@
-using System;
-using BepInEx;
-using Lc.Common;
-using LethalControls.Aim;
-using LethalControls.Core;
-using LethalControls.Core.Aim;
-using LethalControls.Favorites;
-using TMPro;
-using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.InputSystem;
-using Object = UnityEngine.Object;
-
 namespace LethalControls.UI;
 
 /// <summary>

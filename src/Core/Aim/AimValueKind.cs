@@ -1,6 +1,3 @@
-using System;
-using LethalControls.Favorites;
-
 namespace LethalControls.Core.Aim;
 
 /// <summary>

@@ -1,5 +1,4 @@
 #nullable enable
-using LethalControls.Favorites;
 
 namespace LethalControls.Core.Favorites;
 

@@ -1,8 +1,3 @@
-using System.Diagnostics;
-using BepInEx;
-using UnityEngine;
-using UnityEngine.InputSystem;
-
 namespace Lc.Common;
 
 /// <summary>

@@ -338,8 +338,7 @@ namespace Lc.Common
         internal static Image Line(RectTransform parent, Vector2 from, Vector2 to, float thickness, Color color)
         {
             Image img = Picture(parent, "Line", null, color);
-            float centreX, centreY, length, angleDeg;
-            UiMath.Line(from.x, from.y, to.x, to.y, out centreX, out centreY, out length, out angleDeg);
+            UiMath.Line(from.x, from.y, to.x, to.y, out var centreX, out var centreY, out var length, out var angleDeg);
             PlaceTL(img.rectTransform, centreX, centreY, length, thickness);
             // Rotation is about the pivot, which PlaceTL sets to the centre, so the rotated rect
             // still spans from one point to the other.
@@ -407,8 +406,7 @@ namespace Lc.Common
             // isOn is set before the listener is attached, so the initial value does not fire
             // onChanged.
             t.isOn = value;
-            UnityEngine.Events.UnityAction<bool> action = Guarded<bool>("Toggle " + label, onChanged);
-            t.onValueChanged.AddListener(action);
+            t.onValueChanged.AddListener(Guarded("Toggle " + label, onChanged));
             return t;
         }
 

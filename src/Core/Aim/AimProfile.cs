@@ -13,13 +13,12 @@ namespace LethalControls.Core.Aim
     {
         /// <summary>Vanilla's deadzone bounds.</summary>
         public const float VanillaInnerDeadzone = 0.125f;
-        /// <summary>
-        /// Clamp keeps InnerDeadzone at least MinDeadzoneGap below OuterDeadzone, so Remap never
-        /// divides by a zero or negative band.
-        /// </summary>
         public const float VanillaOuterDeadzone = 0.925f;
 
-        /// <summary>Narrowest allowed band between the inner and the outer deadzone.</summary>
+        /// <summary>
+        /// Narrowest allowed band between the inner and the outer deadzone. Clamp keeps InnerDeadzone at least
+        /// MinDeadzoneGap below OuterDeadzone, so Remap never divides by a zero or negative band.
+        /// </summary>
         public const float MinDeadzoneGap = 0.05f;
 
         /// <summary>Whether the inner/outer deadzone is round (<c>Radial</c>) or one square per axis (<c>Axial</c>).</summary>
